@@ -1,0 +1,12 @@
+namespace OnlineServicesClients
+{
+  /// <summary>
+  /// Types of http requests
+  /// </summary>
+  public enum RequestType
+  {
+    Get,
+    Post,
+    Delete
+  }
+}
