@@ -14,7 +14,7 @@ namespace OnlineServicesClients
             HttpRequestSettings requestResult = new HttpRequestSettings(type, uri);
 
             try {
-                using (System.Net.HttpWebResponse response = HttpRequests.GetHttpWebResponse(requestResult)) {
+                using (System.Net.HttpWebResponse response = HttpRequests.GetResponse(requestResult)) {
                     return response.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             } catch {

@@ -603,8 +603,8 @@ namespace OnlineServicesClients
       {
         albums.Add(new PicasaWebAlbum(node[PicasaConstants.XmlTitleElementName].InnerText,
           node[PicasaConstants.XmlLinkElementName].Attributes[PicasaConstants.XmlLocationAttributeName].Value,
-          node[PicasaConstants.XmlNumPhotosElementName].InnerText,
-          int.Parse(node[PicasaConstants.XmlNumPhotosRemainingElementName].InnerText)));
+          node[PicasaConstants.XmlSummaryElementName].InnerText,
+          int.Parse(node[PicasaConstants.XmlNumPhotosElementName].InnerText)));
       }
       return albums;
     }
