@@ -31,7 +31,6 @@ namespace PicasaWebStub
     private readonly HttpListener listener = new HttpListener();
     private readonly string folder;
     private readonly SortedDictionary<string, List<string>> albums = new SortedDictionary<string, List<string>>(StringComparer.Ordinal);
-    private readonly HashSet<string> accessTokens = new HashSet<string>();
     private readonly Dictionary<string, string> accessTokenOfRefreshToken = new Dictionary<string, string>();
 
     /// <summary>
@@ -116,7 +115,7 @@ namespace PicasaWebStub
           Write(context, 404, "text/plain", "No such photo.");
         }
       }
-      else if (!accessTokens.Contains((request.Headers["Authorization"] ?? "").Replace("Bearer ", "")))
+      else if (!accessTokenOfRefreshToken.ContainsValue((request.Headers["Authorization"] ?? "").Replace("Bearer ", "")))
       {
         Write(context, 401, "text/plain", "Token invalid");
       }
@@ -164,21 +163,17 @@ namespace PicasaWebStub
     {
       string accessToken = NewToken();
       string refreshToken = form["refresh_token"];
-      string oldAccessToken;
       if (form["grant_type"] == "authorization_code" && form["code"] == AuthorizationCode &&
         !string.IsNullOrEmpty(form["client_id"]) && !string.IsNullOrEmpty(form["client_secret"]) &&
         !string.IsNullOrEmpty(form["redirect_uri"]))
       {
         refreshToken = NewToken();
-        accessTokens.Add(accessToken);
         accessTokenOfRefreshToken[refreshToken] = accessToken;
         WriteJson(context, 200, new { access_token = accessToken, expires_in = 3600, token_type = "Bearer", refresh_token = refreshToken });
       }
       else if (form["grant_type"] == "refresh_token" && refreshToken != null &&
-        accessTokenOfRefreshToken.TryGetValue(refreshToken, out oldAccessToken))
+        accessTokenOfRefreshToken.ContainsKey(refreshToken))
       {
-        accessTokens.Remove(oldAccessToken);
-        accessTokens.Add(accessToken);
         accessTokenOfRefreshToken[refreshToken] = accessToken;
         WriteJson(context, 200, new { access_token = accessToken, expires_in = 3600, token_type = "Bearer" });
       }
