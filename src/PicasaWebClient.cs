@@ -27,7 +27,9 @@ namespace OnlineServicesClients
     private string accessToken;
     private string refreshToken;
     private bool retrieveAlbumsRetryOnFailAuthenticate;
+    private bool retrieveAlbumsRetried;
     private string deletePhotoRetryUrl;
+    private bool deletePhotoRetried;
     private readonly string clientId;
     private readonly string clientSecret;
     private readonly string redirectUri;
@@ -262,6 +264,7 @@ namespace OnlineServicesClients
     private IAsyncResult BeginRetrieveAlbumsImpl(AsyncResult<List<PicasaWebAlbum>> asyncResult,
       AsyncCallback callback, object state)
     {
+      retrieveAlbumsRetried = asyncResult != null;
       if (asyncResult == null)
       {
         asyncResult = new AsyncResult<List<PicasaWebAlbum>>(callback, state);
@@ -278,6 +281,7 @@ namespace OnlineServicesClients
     private IAsyncResult BeginDeletePhotoImpl(string url, AsyncAction asyncResult, AsyncCallback callback,
       object state)
     {
+      deletePhotoRetried = asyncResult != null;
       if (asyncResult == null)
       {
         asyncResult = new AsyncAction(callback, state);
@@ -352,7 +356,7 @@ namespace OnlineServicesClients
       {
         try
         {
-          if (IsInvalidTokenResponse(webException))
+          if (!deletePhotoRetried && IsInvalidTokenResponse(webException))
           {
             BeginRefreshTokenImpl(OnTokenRefreshRetryWorkFailed, webAsyncResult);
             return;
@@ -386,7 +390,7 @@ namespace OnlineServicesClients
       {
         try
         {
-          if (IsInvalidTokenResponse(webException))
+          if (!retrieveAlbumsRetried && IsInvalidTokenResponse(webException))
           {
             retrieveAlbumsRetryOnFailAuthenticate = true;
             BeginRefreshTokenImpl(OnTokenRefreshRetryWorkFailed, webAsyncResult);

@@ -32,6 +32,7 @@ namespace PicasaWebStub
     private readonly string folder;
     private readonly SortedDictionary<string, List<string>> albums = new SortedDictionary<string, List<string>>(StringComparer.Ordinal);
     private readonly Dictionary<string, string> accessTokenOfRefreshToken = new Dictionary<string, string>();
+    private readonly HashSet<string> otherScopeRefreshTokens = new HashSet<string>();
 
     /// <summary>
     /// Constructor
@@ -46,6 +47,7 @@ namespace PicasaWebStub
         albums[Path.GetFileName(album)] = Directory.GetFiles(album).Select(Path.GetFileName).OrderBy(name => name, StringComparer.Ordinal).ToList();
       }
       AuthorizationCode = NewToken();
+      OtherScopeAuthorizationCode = NewToken();
       listener.Prefixes.Add("http://+:" + port + "/");
     }
 
@@ -53,6 +55,11 @@ namespace PicasaWebStub
     /// The authorization code that the token endpoint takes
     /// </summary>
     public string AuthorizationCode { get; }
+
+    /// <summary>
+    /// An authorization code granted for another service's scope: the feeds refuse its tokens with 403
+    /// </summary>
+    public string OtherScopeAuthorizationCode { get; }
 
     public void Start()
     {
@@ -95,6 +102,7 @@ namespace PicasaWebStub
     {
       HttpListenerRequest request = context.Request;
       string path = request.Url.AbsolutePath;
+      string accessToken = (request.Headers["Authorization"] ?? "").Replace("Bearer ", "");
       if (!request.Url.IsLoopback)
       {
         Write(context, 200, "text/plain", "Reached " + request.Url.Host + " through the Picasa Web stand-in.");
@@ -115,9 +123,13 @@ namespace PicasaWebStub
           Write(context, 404, "text/plain", "No such photo.");
         }
       }
-      else if (!accessTokenOfRefreshToken.ContainsValue((request.Headers["Authorization"] ?? "").Replace("Bearer ", "")))
+      else if (!accessTokenOfRefreshToken.ContainsValue(accessToken))
       {
         Write(context, 401, "text/plain", "Token invalid");
+      }
+      else if (otherScopeRefreshTokens.Contains(accessTokenOfRefreshToken.First(pair => pair.Value == accessToken).Key))
+      {
+        Write(context, 403, "text/plain", "Token lacks the Picasa Web scope");
       }
       else if (request.HttpMethod == "GET" && path == AlbumListPath)
       {
@@ -163,12 +175,16 @@ namespace PicasaWebStub
     {
       string accessToken = NewToken();
       string refreshToken = form["refresh_token"];
-      if (form["grant_type"] == "authorization_code" && form["code"] == AuthorizationCode &&
+      if (form["grant_type"] == "authorization_code" && (form["code"] == AuthorizationCode || form["code"] == OtherScopeAuthorizationCode) &&
         !string.IsNullOrEmpty(form["client_id"]) && !string.IsNullOrEmpty(form["client_secret"]) &&
         !string.IsNullOrEmpty(form["redirect_uri"]))
       {
         refreshToken = NewToken();
         accessTokenOfRefreshToken[refreshToken] = accessToken;
+        if (form["code"] == OtherScopeAuthorizationCode)
+        {
+          otherScopeRefreshTokens.Add(refreshToken);
+        }
         WriteJson(context, 200, new { access_token = accessToken, expires_in = 3600, token_type = "Bearer", refresh_token = refreshToken });
       }
       else if (form["grant_type"] == "refresh_token" && refreshToken != null &&

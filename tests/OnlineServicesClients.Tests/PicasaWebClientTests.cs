@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -5,10 +6,10 @@ namespace OnlineServicesClients.Tests
 {
   public class PicasaWebClientTests : StandIn
   {
-    private PicasaWebClient SignedInClient()
+    private PicasaWebClient SignedInClient(string authorizationCode = null)
     {
       var client = new PicasaWebClient("Tests", "client-id", "client-secret", "urn:ietf:wg:oauth:2.0:oob");
-      client.EndAuthenticate(client.BeginAuthenticate(Server.AuthorizationCode, null, null));
+      client.EndAuthenticate(client.BeginAuthenticate(authorizationCode ?? Server.AuthorizationCode, null, null));
       return client;
     }
 
@@ -51,6 +52,10 @@ namespace OnlineServicesClients.Tests
       client.AccessToken = "stale";
       client.RefreshToken = "bad";
       Assert.Throws<PicasaWebClientException>(() => client.EndRetrieveAlbums(client.BeginRetrieveAlbums(null, null)));
+      client = SignedInClient(Server.OtherScopeAuthorizationCode);
+      IAsyncResult refused = client.BeginRetrieveAlbums(null, null);
+      Assert.True(refused.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10)));
+      Assert.Throws<PicasaWebClientException>(() => client.EndRetrieveAlbums(refused));
     }
 
     [Fact]
@@ -86,6 +91,11 @@ namespace OnlineServicesClients.Tests
       client.EndDeletePhoto(client.BeginDeletePhoto(tulip.EditUrl, null, null));
       Assert.Equal(0, client.RetrieveAlbums()[0].PhotosNumber);
       Assert.Throws<PicasaWebClientException>(() => client.EndDeletePhoto(client.BeginDeletePhoto(rose.EditUrl, null, null)));
+      PicasaWebPhoto beach = client.RetrievePhoto(client.RetrieveAlbums()[1].Url, 0);
+      IAsyncResult refused = SignedInClient(Server.OtherScopeAuthorizationCode).BeginDeletePhoto(beach.EditUrl, null, null);
+      Assert.True(refused.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(10)));
+      Assert.Throws<PicasaWebClientException>(() => client.EndDeletePhoto(refused));
+      Assert.Equal(1, client.RetrieveAlbums()[1].PhotosNumber);
     }
   }
 }
