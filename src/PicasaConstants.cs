@@ -78,15 +78,12 @@ namespace OnlineServicesClients
     public const string XmlLocationAttributeName = "href";
     public const string XmlNumPhotosElementName = "gphoto:numphotos";
     public const string XmlGroupElementName = "media:group";
-    /// <summary>
-    /// Element of media:group that holds the photo's title
-    /// </summary>
-    public const string XmlThumbnailElementName = "media:title";
+    public const string XmlMediaTitleElementName = "media:title";
     public const string XmlContentElementName = "media:content";
     public const string XmlSourceAttributeName = "url";
 
-    public const string FailedAccessTokenFailMessage = "Failed to get the access token.";
-    public const string FailedAuthorizationTokenFailMessage = "Failed to refresh the access token.";
+    public const string FailedAccessTokenMessage = "Failed to get the access token.";
+    public const string FailedRefreshAccessTokenMessage = "Failed to refresh the access token.";
     public const string FailedRetrieveAlbumDataMessage = "Failed to retrieve the album data.";
     public const string FailedRetrievePhotoDataMessage = "Failed to retrieve the photo data.";
     public const string FailedPhotoDeleteMessage = "Failed to delete the photo.";

@@ -188,7 +188,7 @@ namespace OnlineServicesClients
     /// <param name="url">Photo delete url</param>
     /// <param name="callback">Async callback</param>
     /// <param name="state">Async state</param>
-    /// <returns>IAsyncResult object which can be sutilized to perform End call</returns>
+    /// <returns>IAsyncResult object which can be utilized to perform End call</returns>
     public IAsyncResult BeginDeletePhoto(string url, AsyncCallback callback, object state)
     {
       return BeginDeletePhotoImpl(url, null, callback, state);
@@ -236,12 +236,12 @@ namespace OnlineServicesClients
         ContentType = PicasaConstants.RequestContentTypeForm
       }))
       {
-        if (GetResponseType(response) == StatusCategory.Success && ParseRefreshToken(GetResponseString(response), false))
+        if (GetResponseType(response) == StatusCategory.Success && ParseTokenResponse(GetResponseString(response), false))
         {
           return;
         }
       }
-      throw new PicasaWebClientException(PicasaConstants.FailedAuthorizationTokenFailMessage);
+      throw new PicasaWebClientException(PicasaConstants.FailedRefreshAccessTokenMessage);
     }
 
     private IAsyncResult BeginRefreshTokenImpl(AsyncCallback callback, object state)
@@ -302,17 +302,17 @@ namespace OnlineServicesClients
       {
         using (var response = HttpRequests.GetResponse(asyncResult))
         {
-          if (GetResponseType(response) == StatusCategory.Success && ParseRefreshToken(GetResponseString(response), true))
+          if (GetResponseType(response) == StatusCategory.Success && ParseTokenResponse(GetResponseString(response), true))
           {
             webAsyncResult.Complete(false);
             return;
           }
         }
-        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedAccessTokenFailMessage), false);
+        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedAccessTokenMessage), false);
       }
       catch (Exception exception)
       {
-        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedAccessTokenFailMessage, exception), false);
+        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedAccessTokenMessage, exception), false);
       }
     }
 
@@ -323,17 +323,17 @@ namespace OnlineServicesClients
       {
         using (var response = HttpRequests.GetResponse(asyncResult))
         {
-          if (GetResponseType(response) == StatusCategory.Success && ParseRefreshToken(GetResponseString(response), false))
+          if (GetResponseType(response) == StatusCategory.Success && ParseTokenResponse(GetResponseString(response), false))
           {
             webAsyncResult.Complete(false);
             return;
           }
         }
-        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedAuthorizationTokenFailMessage), false);
+        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedRefreshAccessTokenMessage), false);
       }
       catch (Exception exception)
       {
-        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedAuthorizationTokenFailMessage, exception), false);
+        webAsyncResult.Fail(new PicasaWebClientException(PicasaConstants.FailedRefreshAccessTokenMessage, exception), false);
       }
     }
 
@@ -358,7 +358,7 @@ namespace OnlineServicesClients
         {
           if (!deletePhotoRetried && IsInvalidTokenResponse(webException))
           {
-            BeginRefreshTokenImpl(OnTokenRefreshRetryWorkFailed, webAsyncResult);
+            BeginRefreshTokenImpl(OnTokenRefreshedForRetry, webAsyncResult);
             return;
           }
         }
@@ -393,7 +393,7 @@ namespace OnlineServicesClients
           if (!retrieveAlbumsRetried && IsInvalidTokenResponse(webException))
           {
             retrieveAlbumsRetryOnFailAuthenticate = true;
-            BeginRefreshTokenImpl(OnTokenRefreshRetryWorkFailed, webAsyncResult);
+            BeginRefreshTokenImpl(OnTokenRefreshedForRetry, webAsyncResult);
             return;
           }
         }
@@ -406,7 +406,7 @@ namespace OnlineServicesClients
       }
     }
 
-    private void OnTokenRefreshRetryWorkFailed(IAsyncResult asyncResult)
+    private void OnTokenRefreshedForRetry(IAsyncResult asyncResult)
     {
       Exception exception = null;
       try
@@ -447,7 +447,7 @@ namespace OnlineServicesClients
       }
     }
 
-    private bool ParseRefreshToken(string authorizationData, bool parseRefreshToken)
+    private bool ParseTokenResponse(string authorizationData, bool parseRefreshToken)
     {
       if (string.IsNullOrEmpty(authorizationData))
       {
@@ -458,7 +458,7 @@ namespace OnlineServicesClients
       {
         return false;
       }
-      AccessToken = ParseToken(authorizationData, accessTokenStartIndex + 14);
+      AccessToken = ParseToken(authorizationData, accessTokenStartIndex + PicasaConstants.AccessTokenResponseName.Length);
       if (!parseRefreshToken)
       {
         return true;
@@ -468,7 +468,7 @@ namespace OnlineServicesClients
       {
         return false;
       }
-      RefreshToken = ParseToken(authorizationData, refreshTokenStartIndex + 15);
+      RefreshToken = ParseToken(authorizationData, refreshTokenStartIndex + PicasaConstants.RefreshTokenResponseName.Length);
       return true;
     }
 
@@ -503,7 +503,7 @@ namespace OnlineServicesClients
 
     private NameValueCollection GetDefaultHeaders()
     {
-      var headers = new NameValueCollection
+      return new NameValueCollection
       {
         {PicasaConstants.GDataVersionHeader, PicasaConstants.GDataVersionValue},
         {
@@ -511,7 +511,6 @@ namespace OnlineServicesClients
           String.Format(PicasaConstants.OAuthTokenHeaderValueFormat, AccessToken)
         }
       };
-      return headers;
     }
 
     private NameValueCollection GetRefreshTokenPostData()
@@ -638,7 +637,7 @@ namespace OnlineServicesClients
         return null;
       }
       int currentIndex = 0;
-      foreach (XmlNode feedNode in xmlDoc.GetElementsByTagName(PicasaConstants.XmlEntryElementName))
+      foreach (XmlNode entryNode in xmlDoc.GetElementsByTagName(PicasaConstants.XmlEntryElementName))
       {
         if (currentIndex++ != photoIndex)
         {
@@ -647,7 +646,7 @@ namespace OnlineServicesClients
         string id = null;
         string title = null;
         string url = null;
-        foreach (XmlNode picNode in feedNode.ChildNodes)
+        foreach (XmlNode picNode in entryNode.ChildNodes)
         {
           if (picNode.Name == PicasaConstants.XmlIdElementName)
           {
@@ -657,7 +656,7 @@ namespace OnlineServicesClients
           {
             foreach (XmlNode metadataNode in picNode.ChildNodes)
             {
-              if (metadataNode.Name == PicasaConstants.XmlThumbnailElementName)
+              if (metadataNode.Name == PicasaConstants.XmlMediaTitleElementName)
               {
                 title = metadataNode.InnerText;
               }
@@ -677,9 +676,9 @@ namespace OnlineServicesClients
       return null;
     }
 
-    private string GetApplicationName(bool quoteString)
+    private string GetApplicationName(bool useCompression)
     {
-      if (!quoteString)
+      if (!useCompression)
       {
         return applicationName;
       }
