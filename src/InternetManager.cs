@@ -10,11 +10,10 @@ namespace OnlineServicesClients
 
         #region METHODS
         public static bool CheckInternetConnection() {
-            RequestType type = RequestType.Get;
-            HttpRequestSettings requestResult = new HttpRequestSettings(type, uri);
+            HttpRequestSettings requestSettings = new HttpRequestSettings(RequestType.Get, uri);
 
             try {
-                using (System.Net.HttpWebResponse response = HttpRequests.GetResponse(requestResult)) {
+                using (System.Net.HttpWebResponse response = HttpRequests.GetResponse(requestSettings)) {
                     return response.StatusCode == System.Net.HttpStatusCode.OK;
                 }
             } catch {
