@@ -3,18 +3,18 @@ using System.Threading;
 
 internal abstract partial class AsyncResultBase : IAsyncResult {
     private readonly AsyncCallback asyncCallback;
-    private readonly object asyncObject;
+    private readonly object asyncState;
     private int isCompleted;
     private ManualResetEvent manualResetEvent;
     private Exception exception;
 
     public AsyncResultBase(AsyncCallback callback, object state) {
         asyncCallback = callback;
-        asyncObject = state;
+        asyncState = state;
     }
 
     public object AsyncState {
-        get { return asyncObject; }
+        get { return asyncState; }
     }
 
     public WaitHandle AsyncWaitHandle {

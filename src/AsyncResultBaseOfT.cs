@@ -7,9 +7,9 @@ internal class AsyncResult<T> : AsyncResultBase {
         : base(callback, state) {
     }
 
-    public void SetResult(T asyncResult, bool completedSynchronously)
+    public void SetResult(T result, bool completedSynchronously)
     {
-        this.result = asyncResult;
+        this.result = result;
         SetAsCompleted(null, completedSynchronously);
     }
 
